@@ -15,7 +15,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Xps;
 using System.Windows.Xps.Serialization;
 using System.Windows.Xps.Packaging;
-using SGAdapter.Model;
 using MiviZo.Model;
 using Button = System.Windows.Controls.Button;
 using Image = System.Windows.Controls.Image;
@@ -181,6 +180,7 @@ namespace MiviZo {
             reportDesigner.msChart.Width = wd;
         }
         private void ListBoxItem_Selected(object sender, RoutedEventArgs e) {
+            tiContruct.IsEnabled = true;
             tiContruct.IsSelected = true;
         }
 
@@ -189,6 +189,7 @@ namespace MiviZo {
             saveFile.Filter = "SGR files(*.sgr)|*.sgr";
             if(saveFile.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
                 DevicesTreeViewModel.devicesTreeViewModel.LoadReport(saveFile.FileName);
+                tiContruct.IsEnabled = true;
                 tiContruct.IsSelected = true;
             }
         }

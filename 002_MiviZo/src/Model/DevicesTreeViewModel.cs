@@ -811,7 +811,7 @@ namespace MiviZo.Model
                     series.LegendText = g.Name + "[" + measures.Name + "]";
                 }
             }
-            LoadChartData(chart, tmp, startTime, endTime, EWSASnmpTimePeriod.eMinut);
+            LoadChartData(chart, tmp, startTime, endTime, EWSASnmpTimePeriod.WSASnmpTimePeriod_minute);
         }
         public System.Windows.Controls.Grid PrintPreview { get; set; }
         private int _tabControlIndex;
