@@ -743,6 +743,7 @@ namespace MiviZo.Model
             await System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 DataRow dr = null;
+                var rows = new Dictionary<DateTime, DataRow>();
                 // When the stored period ID matches no entry, the tenth entry is used, so that
                 // list must hold at least ten entries.
                 var st = SNMPGuard.SGAdapter.WSASnmpTimePeriod.FirstOrDefault(v => v.ID == WSASnmpTimePeriod) ?? SNMPGuard.SGAdapter.WSASnmpTimePeriod[9];
@@ -754,19 +755,21 @@ namespace MiviZo.Model
                         if (!chartData.ContainsKey(x))
                         {
                             chartData.Add(x, new List<double?>());
-                            dr = table.Rows.Add(x);
+                            rows.Add(x, table.Rows.Add(x));
                         }
+                        dr = rows[x];
 
-                        // Table column i + 1 holds measure i because column 0 is the date.
+                        // Table column startNdx + i + 1 holds measure startNdx + i because column
+                        // 0 is the date.
                         for (int i = 0; i < count; i++)
                         {
                             // Readings at or above 1.7e+307 are treated as missing: null in
                             // chartData, DBNull in the table.
                             chartData[x].Add(y[i] < 1.7e+307 ? (double?)y[i] : null);
                             if (y[i] < 1.7e+307)
-                                dr[i + 1] = y[i];
+                                dr[startNdx + i + 1] = y[i];
                             else
-                                dr.SetField(i + 1, DBNull.Value);
+                                dr.SetField(startNdx + i + 1, DBNull.Value);
                         }
                     }
                 );
