@@ -36,7 +36,7 @@ namespace MiviZo {
             // restores it once content has rendered.
             Visibility = Visibility.Hidden;
             InitializeComponent();
-            tiMain.SelectedItem = 0;
+            tiMain.SelectedIndex = 0;
             this.WindowState = WindowState.Minimized;
             Visibility = Visibility.Visible;
         }
