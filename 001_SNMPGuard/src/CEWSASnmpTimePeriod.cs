@@ -19,19 +19,19 @@ namespace SNMPGuard
                 case EWSASnmpTimePeriod.WSASnmpTimePeriod_second:
                     return (long)this.Interval;
                 case EWSASnmpTimePeriod.WSASnmpTimePeriod_minute:
-                    return (long)this.Interval * 60;
+                    return (long)(this.Interval * 60);
                 case EWSASnmpTimePeriod.WSASnmpTimePeriod_hour:
-                    return (long)this.Interval * 60 * 60;
+                    return (long)(this.Interval * 60 * 60);
                 case EWSASnmpTimePeriod.WSASnmpTimePeriod_day:
-                    return (long)this.Interval * 60 * 60 * 24;
+                    return (long)(this.Interval * 60 * 60 * 24);
                 case EWSASnmpTimePeriod.WSASnmpTimePeriod_week:
-                    return (long)this.Interval * 60 * 60 * 24 * 7;
+                    return (long)(this.Interval * 60 * 60 * 24 * 7);
                 case EWSASnmpTimePeriod.WSASnmpTimePeriod_month:
-                    return (long)this.Interval * 60 * 60 * 24 * 30;
+                    return (long)(this.Interval * 60 * 60 * 24 * 30);
                 case EWSASnmpTimePeriod.WSASnmpTimePeriod_quard:
-                    return (long)this.Interval * 60 * 60 * 24 * 122;
+                    return (long)(this.Interval * 60 * 60 * 24 * 30 * 3);
                 case EWSASnmpTimePeriod.WSASnmpTimePeriod_year:
-                    return (long)this.Interval * 60 * 60 * 24 * 366;
+                    return (long)(this.Interval * 60 * 60 * 24 * 366);
                 default:
                     return 0;
             }

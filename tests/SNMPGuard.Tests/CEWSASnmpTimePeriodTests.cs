@@ -13,7 +13,7 @@ namespace SNMPGuard.Tests
         [InlineData(EWSASnmpTimePeriod.WSASnmpTimePeriod_day, 1, 86400L, "2026-05-31 00:00:00")]
         [InlineData(EWSASnmpTimePeriod.WSASnmpTimePeriod_week, 1, 604800L, "2026-05-25 00:00:00")]
         [InlineData(EWSASnmpTimePeriod.WSASnmpTimePeriod_month, 1, 2592000L, "2026-05-01 00:00:00")]
-        [InlineData(EWSASnmpTimePeriod.WSASnmpTimePeriod_quard, 1, 10540800L, "2026-03-01 00:00:00")]
+        [InlineData(EWSASnmpTimePeriod.WSASnmpTimePeriod_quard, 1, 7776000L, "2026-03-01 00:00:00")]
         [InlineData(EWSASnmpTimePeriod.WSASnmpTimePeriod_year, 1, 31622400L, "2025-06-01 00:00:00")]
         public void IntervalAndSubtractFollowThePeriod(EWSASnmpTimePeriod period, double interval, long seconds, string subtracted)
         {
