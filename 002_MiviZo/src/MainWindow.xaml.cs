@@ -95,6 +95,7 @@ namespace MiviZo {
                 // drawing.
                 reportDesigner.msChart.Height = 1080;
                 reportDesigner.msChart.Width = 1920;
+                bmp?.Dispose();
                 bmp = new Bitmap(1920, 1080);
                 reportDesigner.msChart.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, 1920,  1080));
                 reportDesigner.msChart.Height = hg;
@@ -131,6 +132,8 @@ namespace MiviZo {
             // Convert the bitmap to a memory stream.
             waitScreen.Visibility = Visibility.Visible;
             var bitmapdata = bmp.LockBits(new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), bmp.Size),ImageLockMode.ReadOnly,System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            // GDI+ does not save a bitmap whose bits are locked, so they are unlocked first.
+            bmp.UnlockBits(bitmapdata);
             byte[] data;
             // The chart is encoded as BMP bytes, so the worker thread receives a plain byte array
             // rather than the Bitmap object.
@@ -138,7 +141,6 @@ namespace MiviZo {
                 bmp.Save(ms, ImageFormat.Bmp);
                 data = ms.ToArray();
             }
-            bmp.UnlockBits(bitmapdata);
             DevicesTreeViewModel.devicesTreeViewModel.ReportModel.CreateDescribes();
             // The report is built on a separate thread so the window keeps responding. The thread
             // is set to STA because WPF document objects need a single-threaded apartment.
@@ -155,7 +157,14 @@ namespace MiviZo {
                     form.BeginInvoke(new Action(()=> {
                         DevicesTreeViewModel.devicesTreeViewModel.ReportFileName = patck;
                     }));
-                } catch(Exception) {}
+                } catch(Exception ex) {
+                    // The wait screen hides itself only at progress 100, which a failed report never
+                    // reaches.
+                    form.BeginInvoke(new Action(()=> {
+                        waitScreen.Visibility = Visibility.Collapsed;
+                        Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, "Ошибка формирования отчета", MessageBoxButton.OK);
+                    }));
+                }
                 // This runs whether or not CreateReport threw, so the processing state is always
                 // cleared. ReportFileName changes only when the report was created.
                 form.BeginInvoke(new Action(()=> {
@@ -174,7 +183,9 @@ namespace MiviZo {
 
             Bitmap bt = new Bitmap(1920, 1080);
             reportDesigner.msChart.DrawToBitmap(bt, new System.Drawing.Rectangle(0, 0, 1920, 1024));
-            BitmapSource mySource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bt.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            IntPtr hBitmap = bt.GetHbitmap();
+            BitmapSource mySource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            ReportCreater.DeleteObject(hBitmap);
             bt.Dispose();
             reportDesigner.msChart.Height = hg;
             reportDesigner.msChart.Width = wd;
@@ -199,8 +210,8 @@ namespace MiviZo {
             if(saveFile.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
                 DevicesTreeViewModel.devicesTreeViewModel.CurrentFileName = saveFile.FileName;
                 btnSave_Click(sender, e);
+                DevicesViewModel.IsReportChanged = false;
             }
-            DevicesViewModel.IsReportChanged = false;
         }
 
         private void btnSave_Click(object sender, RoutedEventArgs e) {
@@ -212,8 +223,8 @@ namespace MiviZo {
                 DevicesTreeViewModel.devicesTreeViewModel.UpdateReportData(DevicesViewModel.StartDate, DevicesViewModel.EndDate, reportDesigner.richTextEditTitle, reportDesigner.richTextEditResume, reportDesigner.richTextEditHeader, reportDesigner.richTextEditFooter);
                 DevicesTreeViewModel.devicesTreeViewModel.SaveReport(DevicesTreeViewModel.devicesTreeViewModel.CurrentFileName);
                 tiContruct.IsSelected = true;
+                DevicesViewModel.IsReportChanged = false;
             }
-            DevicesViewModel.IsReportChanged = false;
         }
 
         private void DeviceTreeView_Initialized(object sender, EventArgs e) {
@@ -232,6 +243,8 @@ namespace MiviZo {
                 MessageBoxResult result = Xceed.Wpf.Toolkit.MessageBox.Show("Сохранить изменения?", "Сохранить?", MessageBoxButton.YesNoCancel);
                 if(result == MessageBoxResult.Yes) {
                     btnSave_Click(sender, e);
+                    // Save As was cancelled: nothing was saved, so the editor stays.
+                    if(DevicesViewModel.IsReportChanged) return;
                 }
                 else if(result == MessageBoxResult.No) {
 

@@ -154,7 +154,9 @@ namespace MiviZo
 								// With isName the field becomes its RTF marker run, otherwise it
 								// becomes whatever InlineValue produces.
 								var newinline = (_r == null) ? null : (isName ? _r.InlineRTFText.Invoke() : (_r.InlineValue ?? null ) ?.Invoke());
-								if (newinline != null)
+								// A value that is itself a box, as the default one, would match again on
+								// the next pass, so the field is left as it is.
+								if (newinline != null && !(newinline is InlineUIContainer))
 								{
 									// The neighbour is taken before removal so the replacement
 									// lands in the same place; if the field was last in the
@@ -209,8 +211,8 @@ namespace MiviZo
 
 			using (var ms = new System.IO.MemoryStream())
 			{
-				System.Windows.Markup.XamlWriter.Save(sourceRange, ms);
 				sourceRange.Save(ms, DataFormats.XamlPackage);
+				ms.Position = 0;
 				targetRange.Load(ms, DataFormats.XamlPackage);
 			}
 
@@ -285,8 +287,8 @@ namespace MiviZo
 
 			using (var ms = new System.IO.MemoryStream())
 			{
-				System.Windows.Markup.XamlWriter.Save(sourceRange, ms);
 				sourceRange.Save(ms, DataFormats.XamlPackage);
+				ms.Position = 0;
 				targetRange.Load(ms, DataFormats.XamlPackage);
 			}
 

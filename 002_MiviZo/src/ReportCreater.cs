@@ -16,6 +16,9 @@ namespace MiviZo
 {
     public class ReportCreater
     {
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Renders the current report model into a new temporary XPS file and returns its path. The
         /// caller owns the file. Progress climbs to 50 while rows are built and is set to 100 once
@@ -27,9 +30,11 @@ namespace MiviZo
             // The decoded bitmap is also handed to the paginator, so data must be an image format
             // that System.Drawing can read.
             System.Drawing.Bitmap imgres = new Bitmap(new System.IO.MemoryStream(data));
+            IntPtr hBitmap = imgres.GetHbitmap();
             ImageBrush returnBrush = new ImageBrush(System.Windows.Interop.
-                Imaging.CreateBitmapSourceFromHBitmap(imgres.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
+                Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions()));
+            DeleteObject(hBitmap);
 
             Model.DevicesTreeViewModel.devicesTreeViewModel.ReportModel.CreateDate = DateTime.Now;
 
@@ -133,7 +138,10 @@ namespace MiviZo
                     // reports 25. rCount is at least 1 inside this loop, so there is no division
                     // by zero.
                     if (rNo % 10 == 0)
-                        dispatcher.BeginInvoke(new Action(() => { Model.DevicesTreeViewModel.devicesTreeViewModel.ReportProgress = 50.0 * rNo / (double)rCount; }));
+                    {
+                        int progressRowNo = rNo;
+                        dispatcher.BeginInvoke(new Action(() => { Model.DevicesTreeViewModel.devicesTreeViewModel.ReportProgress = 50.0 * progressRowNo / (double)rCount; }));
+                    }
                 }
 
 
@@ -145,8 +153,8 @@ namespace MiviZo
             FlowDocument docNew = doc;
 
             {
-                doc.PageHeight = printableAreaWidth;
-                doc.PageWidth = printableAreaHeight;
+                doc.PageHeight = printableAreaHeight;
+                doc.PageWidth = printableAreaWidth;
 
                 doc.ColumnWidth = printableAreaHeight;
                 ((IDocumentPaginatorSource)docNew).DocumentPaginator.PageSize = new System.Windows.Size(printableAreaWidth, printableAreaHeight);
@@ -169,7 +177,8 @@ namespace MiviZo
             // The package must be closed before the path is returned, or the file may be
             // incomplete.
             xpsDoc.Close();
-            Model.DevicesTreeViewModel.devicesTreeViewModel.ReportProgress = 100;
+            // Queued behind the progress posted while building, so none of them overwrites the 100.
+            dispatcher.BeginInvoke(new Action(() => { Model.DevicesTreeViewModel.devicesTreeViewModel.ReportProgress = 100; }));
 
             return tempFilename;
 

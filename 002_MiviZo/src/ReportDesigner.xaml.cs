@@ -301,6 +301,8 @@ namespace MiviZo
 			command.Execute(null, activeRTB);
 
 			List<Block> paragraphs = activeRTB.Document.Blocks.Where(b => b is Paragraph).ToList();
+			// Paragraphs of bulleted and numbered lists lie in their list items.
+			paragraphs.AddRange(activeRTB.Document.Blocks.OfType<List>().SelectMany(l => l.ListItems).SelectMany(li => li.Blocks).OfType<Paragraph>());
 			for (int i = 0; i < paragraphs.Count; i++)
 			{
 				Paragraph paragraph = (Paragraph)paragraphs[i];

@@ -47,7 +47,7 @@ namespace MiviZo
             for (int i = 0; i <= 24; i++)
                 cbHour.Items.Add(i.ToString("D2"));
 
-            cbHour.SelectedIndex = DateTime.Now.Hour - 1;
+            cbHour.SelectedIndex = DateTime.Now.Hour;
         }
 
         private void setupDays(int val = -1)

@@ -313,7 +313,9 @@ namespace MiviZo
             BodyDoc.Blocks.Add(par);
             BodyDoc.ColumnWidth = 7680.0;
 
-            BitmapSource BmpImage = Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            IntPtr hBitmap = bmp.GetHbitmap();
+            BitmapSource BmpImage = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            ReportCreater.DeleteObject(hBitmap);
             Image img = null;
             par.KeepTogether = true;
 

@@ -30,8 +30,9 @@ namespace Localization
             catch (Exception e)
             {
                 Console.WriteLine("LocaleItem ctor failed \"" + baml_uri + "\"", e);
-                // On failure CInfo falls back to the current UI culture, and Name keeps the input
-                // so it can be seen in a list.
+                // On failure CInfo falls back to the current UI culture, Dict to an empty dictionary
+                // when it was not loaded, and Name keeps the input so it can be seen in a list.
+                Dict = Dict ?? new ResourceDictionary();
                 CInfo = Thread.CurrentThread.CurrentUICulture;
                 Name = "FAILED " + baml_uri;
             }

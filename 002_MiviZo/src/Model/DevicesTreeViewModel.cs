@@ -80,6 +80,7 @@ namespace MiviZo.Model
 
         public ObservableCollection<DeviceViewModel> _devices;
         private bool isNeedUpdateChart;
+        private bool isChartLoading;
 
         public EReportTypes ReportType
         {
@@ -159,12 +160,12 @@ namespace MiviZo.Model
 
         public double HeightDatePanel
         {
-            get { return IsShowDatePanel ? 0 : double.NaN; }
+            get { return IsShowDatePanel ? double.NaN : 0; }
         }
 
         public double HeightDatePartPanel
         {
-            get { return IsShowDatePartPanel ? 0 : double.NaN; }
+            get { return IsShowDatePartPanel ? double.NaN : 0; }
         }
 
         public Visibility IsShowHour
@@ -228,7 +229,7 @@ namespace MiviZo.Model
                     ReportModel.StopTime = ReportModel.StartTime.AddMonths(3); ;
                     break;
                 case EReportTypes.year:
-                    ReportModel.StartTime = new DateTime(ReportModel.StartTime.Year, ReportModel.StartTime.Month, 1);
+                    ReportModel.StartTime = new DateTime(ReportModel.StartTime.Year, 1, 1);
                     ReportModel.StopTime = ReportModel.StartTime.AddYears(1); ;
                     break;
             }
@@ -562,17 +563,26 @@ namespace MiviZo.Model
                 {
                     ReportModel.showLegend = value;
                     // Legends are rebuilt by UpdateChart, reached through the OpacityMask getter.
+                    // While chart data loads, the load's own rebuild at its end picks the flag up.
                     isNeedUpdateChart = true;
-                    OnPropertyChanged("OpacityMask");
+                    if (!isChartLoading)
+                        OnPropertyChanged("OpacityMask");
                 }
             }
         }
 
-        public void LoadData()
+        public async void LoadData()
         {
             // The collection is replaced first so a reload does not append to the old nodes.
             Devices = new ObservableCollection<DeviceViewModel>();
-            LoadDataInternal();
+            try
+            {
+                await LoadDataInternal();
+            }
+            catch (Exception ex)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, "Ошибка загрузки устройств", MessageBoxButton.OK);
+            }
         }
 
         public FixedDocumentSequence reportDoc;
@@ -701,6 +711,8 @@ namespace MiviZo.Model
 
         void UpdateChart()
         {
+            if (localchart == null)
+                return;
             localchart.Legends.Clear();
             // Points are cleared but series are kept, with the names, colors and styles set in
             // FillChartMSChartAS. Legends are rebuilt only when IsLegendShow is on.
@@ -728,6 +740,7 @@ namespace MiviZo.Model
         public async Task LoadChartData(System.Windows.Forms.DataVisualization.Charting.Chart chart, List<DeviceViewModel> measureIDs, DateTime startTime, DateTime endTime, EWSASnmpTimePeriod period)
         {
             localchart = chart;
+            isChartLoading = true;
             chartData.Clear();
             // A new table per load. Column names are measure IDs and captions are measure names,
             // which the grid uses as headers.
@@ -773,6 +786,7 @@ namespace MiviZo.Model
                         }
                     }
                 );
+                isChartLoading = false;
                 // Set the flag before raising "OpacityMask" so the getter sees it and rebuilds.
                 isNeedUpdateChart = true;
                 OnPropertyChanged("OpacityMask");
@@ -781,7 +795,7 @@ namespace MiviZo.Model
         }
 
 
-        public void FillChartMSChartAS(System.Windows.Forms.DataVisualization.Charting.Chart chart, DateTime startTime, DateTime endTime)
+        public async void FillChartMSChartAS(System.Windows.Forms.DataVisualization.Charting.Chart chart, DateTime startTime, DateTime endTime)
         {
             List<DeviceViewModel> tmp = new List<DeviceViewModel>();
             chart.Series.Clear();
@@ -800,7 +814,7 @@ namespace MiviZo.Model
                     series.XValueType = System.Windows.Forms.DataVisualization.Charting.ChartValueType.DateTime;
                     // Over 48 hours the axis shows dates only: a 3-day range gets "dd.MM.yyyy", a
                     // 1-day range keeps the time.
-                    chart.ChartAreas.First().AxisX.LabelStyle.Format = (endTime - startTime).TotalHours > 48 ? "dd.MM.yyyy" : "dd.MM.yyyy hh:mm";
+                    chart.ChartAreas.First().AxisX.LabelStyle.Format = (endTime - startTime).TotalHours > 48 ? "dd.MM.yyyy" : "dd.MM.yyyy HH:mm";
                     series.Label = g.Name + "[" + measures.Name + "]";
                     // Points are spaced by index rather than by time, so gaps between timestamps
                     // do not stretch the line.
@@ -814,7 +828,17 @@ namespace MiviZo.Model
                     series.LegendText = g.Name + "[" + measures.Name + "]";
                 }
             }
-            LoadChartData(chart, tmp, startTime, endTime, EWSASnmpTimePeriod.WSASnmpTimePeriod_minute);
+            try
+            {
+                await LoadChartData(chart, tmp, startTime, endTime, EWSASnmpTimePeriod.WSASnmpTimePeriod_minute);
+            }
+            catch (Exception ex)
+            {
+                // MainWindow waits for isLoaded before it draws the chart, so a failed load sets it too.
+                isChartLoading = false;
+                isLoaded = true;
+                Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, "Ошибка загрузки данных", MessageBoxButton.OK);
+            }
         }
         public System.Windows.Controls.Grid PrintPreview { get; set; }
         private int _tabControlIndex;
@@ -840,11 +864,11 @@ namespace MiviZo.Model
             if (!String.IsNullOrWhiteSpace(fileName) && File.Exists(fileName))
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(ReportModel));
-                Stream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-
-                _reportModel = (ReportModel)(xmlSerializer.Deserialize(fs));
-                CurrentFileName = fileName;
-                fs.Close();
+                using (Stream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                {
+                    _reportModel = (ReportModel)(xmlSerializer.Deserialize(fs));
+                    CurrentFileName = fileName;
+                }
                 // The deserialized model has no parent until it is linked here.
                 _reportModel.parentModel = this;
                 UpdateReportProperties();

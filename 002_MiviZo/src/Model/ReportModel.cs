@@ -157,7 +157,7 @@ namespace MiviZo.Model
             this.describes = new ReportDescribe[] {
                 new ReportDescribe(ReportDescribe.Describes.StartTime, "ReportDescribes.StartTime", null, () => new Run(StartTime.ToString()), null),
                 new ReportDescribe(ReportDescribe.Describes.StopTime, "ReportDescribes.StopTime", null, () => new Run(StopTime.ToString()), null),
-                new ReportDescribe(ReportDescribe.Describes.CreateDate, "ReportDescribes.CreateDate", null, () => new Run(StopTime.ToShortDateString()), null),
+                new ReportDescribe(ReportDescribe.Describes.CreateDate, "ReportDescribes.CreateDate", null, () => new Run(CreateDate.ToShortDateString()), null),
                 new ReportDescribe(ReportDescribe.Describes.PageNo, "ReportDescribes.PageNo", null, () => new Run(PageNo.ToString()), null),
                 new ReportDescribe(ReportDescribe.Describes.PageCount, "ReportDescribes.PageCount", null, () => new Run(PageCount.ToString()), null),
                 new ReportDescribe(ReportDescribe.Describes.Describe, "ReportDescribes.Describe", null, () => new Run(""), null),
