@@ -177,6 +177,7 @@ namespace MiviZo
             // The package must be closed before the path is returned, or the file may be
             // incomplete.
             xpsDoc.Close();
+            imgres.Dispose();
             // Queued behind the progress posted while building, so none of them overwrites the 100.
             dispatcher.BeginInvoke(new Action(() => { Model.DevicesTreeViewModel.devicesTreeViewModel.ReportProgress = 100; }));
 
