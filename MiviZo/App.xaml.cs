@@ -27,10 +27,10 @@ namespace MiviZo
 
         static Assembly LoadResourceAssembly(string name)
         {
-            string _recource = $"MiviZo.{name}.dll";
+            string _resource = $"MiviZo.{name}.dll";
             byte[] data = null;
 			
-            using (var _stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(_recource))
+            using (var _stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(_resource))
             {
                 if (_stream == null)
                 {

@@ -75,7 +75,7 @@ namespace MiviZo {
             // The tab being left is remembered only on a real change, so buttonExit can return to
             // it.
             if(currentPageNo != tiMain.SelectedIndex) {
-                previsionPageNo = currentPageNo;
+                previousPageNo = currentPageNo;
             }
             currentPageNo = tiMain.SelectedIndex;
             if(e.AddedItems.Contains(tiReporter)) {
@@ -100,7 +100,7 @@ namespace MiviZo {
                 reportDesigner.msChart.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, 1920,  1080));
                 reportDesigner.msChart.Height = hg;
                 reportDesigner.msChart.Width = wd;
-                LoadReportDatal(DevicesTreeViewModel.devicesTreeViewModel, reportDesigner.richTextEditTitle.Document, reportDesigner.richTextEditResume.Document);
+                LoadReportData(DevicesTreeViewModel.devicesTreeViewModel, reportDesigner.richTextEditTitle.Document, reportDesigner.richTextEditResume.Document);
             }
             (tiMain.SelectedItem as TabItem).Visibility = System.Windows.Visibility.Visible;
             // Only the selected tab stays visible and enabled. Every navigation handler must
@@ -117,9 +117,9 @@ namespace MiviZo {
 
         #endregion
 
-        private int previsionPageNo;
+        private int previousPageNo;
         private int currentPageNo;
-        public void LoadReportDatal(DevicesTreeViewModel _devicesViewModel, FlowDocument docTitle, FlowDocument docResume) {
+        public void LoadReportData(DevicesTreeViewModel _devicesViewModel, FlowDocument docTitle, FlowDocument docResume) {
             DevicesTreeViewModel.devicesTreeViewModel.IsReportProcessing = true;
             PrintTicket pt = new PrintTicket();
             byte[] dataPT;
@@ -145,29 +145,29 @@ namespace MiviZo {
             // The report is built on a separate thread so the window keeps responding. The thread
             // is set to STA because WPF document objects need a single-threaded apartment.
             Thread td = new Thread(new ThreadStart(()=>{
-                var form = this.Dispatcher;
+                var dispatcher = this.Dispatcher;
                 try {
                     // The print ticket is rebuilt from the bytes saved on the UI thread, so the
                     // worker thread uses its own instance.
                     PrintTicket pt1=new PrintTicket(new MemoryStream(dataPT));
-                    string patck = ReportCreater.CreateReport(data, printableAreaWidth, printableAreaHeight, pt1, this.Dispatcher);
+                    string path = ReportCreater.CreateReport(data, printableAreaWidth, printableAreaHeight, pt1, this.Dispatcher);
                     Thread.Sleep(1000);
                     // View model properties feed bindings, so they are set through the window's
                     // dispatcher rather than from the worker thread.
-                    form.BeginInvoke(new Action(()=> {
-                        DevicesTreeViewModel.devicesTreeViewModel.ReportFileName = patck;
+                    dispatcher.BeginInvoke(new Action(()=> {
+                        DevicesTreeViewModel.devicesTreeViewModel.ReportFileName = path;
                     }));
                 } catch(Exception ex) {
                     // The wait screen hides itself only at progress 100, which a failed report never
                     // reaches.
-                    form.BeginInvoke(new Action(()=> {
+                    dispatcher.BeginInvoke(new Action(()=> {
                         waitScreen.Visibility = Visibility.Collapsed;
                         Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, "Ошибка формирования отчета", MessageBoxButton.OK);
                     }));
                 }
                 // This runs whether or not CreateReport threw, so the processing state is always
                 // cleared. ReportFileName changes only when the report was created.
-                form.BeginInvoke(new Action(()=> {
+                dispatcher.BeginInvoke(new Action(()=> {
                     DevicesTreeViewModel.devicesTreeViewModel.IsReportProcessing = false;
                 }));
             }));
@@ -190,18 +190,18 @@ namespace MiviZo {
             reportDesigner.msChart.Height = hg;
             reportDesigner.msChart.Width = wd;
         }
-        private void ListBoxItem_Selected(object sender, RoutedEventArgs e) {
-            tiContruct.IsEnabled = true;
-            tiContruct.IsSelected = true;
+        private void mainPage_OpenReport(object sender, RoutedEventArgs e) {
+            tiConstruct.IsEnabled = true;
+            tiConstruct.IsSelected = true;
         }
 
-        private void ListBoxItem_Selected_1(object sender, RoutedEventArgs e) {
-            OpenFileDialog saveFile = new OpenFileDialog();
-            saveFile.Filter = "SGR files(*.sgr)|*.sgr";
-            if(saveFile.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                DevicesTreeViewModel.devicesTreeViewModel.LoadReport(saveFile.FileName);
-                tiContruct.IsEnabled = true;
-                tiContruct.IsSelected = true;
+        private void mainPage_ChooseFile(object sender, RoutedEventArgs e) {
+            OpenFileDialog openFile = new OpenFileDialog();
+            openFile.Filter = "SGR files(*.sgr)|*.sgr";
+            if(openFile.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+                DevicesTreeViewModel.devicesTreeViewModel.LoadReport(openFile.FileName);
+                tiConstruct.IsEnabled = true;
+                tiConstruct.IsSelected = true;
             }
         }
         private void btnSaveAs_Click(object sender, RoutedEventArgs e) {
@@ -222,7 +222,7 @@ namespace MiviZo {
             } else {
                 DevicesTreeViewModel.devicesTreeViewModel.UpdateReportData(DevicesViewModel.StartDate, DevicesViewModel.EndDate, reportDesigner.richTextEditTitle, reportDesigner.richTextEditResume, reportDesigner.richTextEditHeader, reportDesigner.richTextEditFooter);
                 DevicesTreeViewModel.devicesTreeViewModel.SaveReport(DevicesTreeViewModel.devicesTreeViewModel.CurrentFileName);
-                tiContruct.IsSelected = true;
+                tiConstruct.IsSelected = true;
                 DevicesViewModel.IsReportChanged = false;
             }
         }
@@ -256,8 +256,8 @@ namespace MiviZo {
         }
 
         private void buttonExit_Click(object sender, RoutedEventArgs e) {
-            (tiMain.Items[previsionPageNo] as TabItem).IsEnabled = true;
-            tiMain.SelectedIndex = previsionPageNo;
+            (tiMain.Items[previousPageNo] as TabItem).IsEnabled = true;
+            tiMain.SelectedIndex = previousPageNo;
         }
 
         private void buttonPrint_Click(object sender, RoutedEventArgs e) {

@@ -100,7 +100,7 @@ namespace MiviZo
             // matches. For example, the name "Start" matches "[start]".
             return (CheckNames.FirstOrDefault(s => string.Compare(ToName(s), text, true) == 0) != null);
         }
-		public bool CheckTRFName(string text)
+		public bool CheckRTFName(string text)
 		{
 			return (CheckNames.FirstOrDefault(s => string.Compare(ToRTFName(s), text, true) == 0) != null);
 		}
@@ -163,7 +163,7 @@ namespace MiviZo
 									// paragraph, it is appended instead.
 									var next = inline.NextInline;
 
-									CopyInlineStylesStyles(newinline, inline);
+									CopyInlineStyles(newinline, inline);
 
 									(blk as Paragraph).Inlines.Remove(inline);
 									if (next != null)
@@ -200,14 +200,14 @@ namespace MiviZo
 			return res;
 		}
 
-		public static void ConvertFromTextBoxToRun(FlowDocument sourceDcoument, FlowDocument targetDcoument, ReportDescribe[] describes, bool isName = true)
+		public static void ConvertFromTextBoxToRun(FlowDocument sourceDocument, FlowDocument targetDocument, ReportDescribe[] describes, bool isName = true)
 		{
 			// This rewrites the source document in place, so afterwards the source holds marker
 			// runs instead of boxes.
-			internalConvertFromTextBoxToRun(sourceDcoument.Blocks, describes, isName);
+			internalConvertFromTextBoxToRun(sourceDocument.Blocks, describes, isName);
 
-			var sourceRange = new TextRange(sourceDcoument.ContentStart, sourceDcoument.ContentEnd);
-			var targetRange   = new TextRange(targetDcoument.ContentStart, targetDcoument.ContentEnd);
+			var sourceRange = new TextRange(sourceDocument.ContentStart, sourceDocument.ContentEnd);
+			var targetRange   = new TextRange(targetDocument.ContentStart, targetDocument.ContentEnd);
 
 			using (var ms = new System.IO.MemoryStream())
 			{
@@ -236,13 +236,13 @@ namespace MiviZo
 								// The run's whole text must be one marker, for example
 								// "[###***Start***###]"; a run with extra text around the marker
 								// does not match.
-								var _r = describes.FirstOrDefault(d => d.CheckTRFName((inline as Run).Text));
+								var _r = describes.FirstOrDefault(d => d.CheckRTFName((inline as Run).Text));
 								var newinline = (_r == null) ? null : (isName ? _r.InlineText.Invoke() : (_r.InlineValue ?? null)?.Invoke());
 								if (newinline != null)
 								{
 									var next = inline.NextInline;
 
-									CopyInlineStylesStyles(newinline, inline);
+									CopyInlineStyles(newinline, inline);
 
 									(blk as Paragraph).Inlines.Remove(inline);
 									if (next != null)
@@ -280,10 +280,10 @@ namespace MiviZo
 			return res;
 		}
 
-		public static void ConvertFromRunToTextBox(FlowDocument sourceDcoument, FlowDocument targetDcoument, ReportDescribe[] describes, bool isName = true)
+		public static void ConvertFromRunToTextBox(FlowDocument sourceDocument, FlowDocument targetDocument, ReportDescribe[] describes, bool isName = true)
 		{
-			var sourceRange = new TextRange(sourceDcoument.ContentStart, sourceDcoument.ContentEnd);
-			var targetRange = new TextRange(targetDcoument.ContentStart, targetDcoument.ContentEnd);
+			var sourceRange = new TextRange(sourceDocument.ContentStart, sourceDocument.ContentEnd);
+			var targetRange = new TextRange(targetDocument.ContentStart, targetDocument.ContentEnd);
 
 			using (var ms = new System.IO.MemoryStream())
 			{
@@ -293,7 +293,7 @@ namespace MiviZo
 			}
 
 			// Only the copy in the target is converted, so the source keeps its marker runs.
-			internalConvertFromRunToTextBox(targetDcoument.Blocks, describes, isName);
+			internalConvertFromRunToTextBox(targetDocument.Blocks, describes, isName);
 
 		}
 
@@ -303,9 +303,9 @@ namespace MiviZo
 		/// This passes false, so every marker is replaced by the field's InlineValue rather than by
 		/// a highlighted box.
 		/// </summary>
-		public static void ReplaceFromRunToRun(FlowDocument sourceDcoument, FlowDocument targetDcoument, ReportDescribe[] describes)
+		public static void ReplaceFromRunToRun(FlowDocument sourceDocument, FlowDocument targetDocument, ReportDescribe[] describes)
 		{
-			ConvertFromRunToTextBox(sourceDcoument, targetDcoument, describes, false);
+			ConvertFromRunToTextBox(sourceDocument, targetDocument, describes, false);
 
 		}
 
@@ -319,7 +319,7 @@ namespace MiviZo
             });
         }
 
-		public static void CopyInlineStylesStyles(Inline newInline, Inline inline)
+		public static void CopyInlineStyles(Inline newInline, Inline inline)
 		{
 			// New collections are built so that the replacement does not share collection objects
 			// with the inline it replaces.
@@ -336,7 +336,7 @@ namespace MiviZo
 		{
 			var newinline = new Run(text);
 
-			CopyInlineStylesStyles(newinline, inline);
+			CopyInlineStyles(newinline, inline);
 
 			return newinline;
 		}

@@ -67,7 +67,7 @@ namespace MiviZo
 			InsertCode(ReportDescribe.Describes.StartTime);
 		}
 
-		private void Button_StoptTime(object sender, RoutedEventArgs e)
+		private void Button_StopTime(object sender, RoutedEventArgs e)
 		{
 			InsertCode(ReportDescribe.Describes.StopTime);
 		}
@@ -167,7 +167,7 @@ namespace MiviZo
 				// reportDescribes is indexed by the enum's integer value, so its order must match
 				// Describes.
 				Inline codeInline = ReportDescribe.reportDescribes[(int)code].InlineText();
-				RichTextBoxConversions.CopyInlineStylesStyles(codeInline, current);
+				RichTextBoxConversions.CopyInlineStyles(codeInline, current);
 				inlines.InsertAfter(current, codeInline);
 				inlines.Remove(current);
 			}
@@ -323,7 +323,7 @@ namespace MiviZo
 						rtb.Document.Blocks.Add(new Paragraph(run));
 						rtb.SelectAll();
 						command.Execute(null, rtb);
-						RichTextBoxConversions.CopyInlineStylesStyles(container, run);
+						RichTextBoxConversions.CopyInlineStyles(container, run);
 					}
 				}
 			}

@@ -45,8 +45,8 @@ namespace MiviZo.Model
                 {
                     // Remember whether an outer IsChecked call already suppressed updates, so only
                     // the outermost call of a cascade re-enables them.
-                    Boolean b = devicesTreeViewModel.devicesTreeViewModelUpdaetDisavled;
-                    if (!devicesTreeViewModel.devicesTreeViewModelUpdaetDisavled)devicesTreeViewModel.devicesTreeViewModelUpdaetDisavled = true;
+                    Boolean b = devicesTreeViewModel.devicesTreeViewModelUpdateDisabled;
+                    if (!devicesTreeViewModel.devicesTreeViewModelUpdateDisabled)devicesTreeViewModel.devicesTreeViewModelUpdateDisabled = true;
                     
                     isChecked = value;
                     if (Devices != null)
@@ -62,7 +62,7 @@ namespace MiviZo.Model
                     // once per descendant.
                     if (!b)
                     {
-                        devicesTreeViewModel.devicesTreeViewModelUpdaetDisavled = false;
+                        devicesTreeViewModel.devicesTreeViewModelUpdateDisabled = false;
                         devicesTreeViewModel.NotifyPropertyChangedIsSelected();
                         
                     }

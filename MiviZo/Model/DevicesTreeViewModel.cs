@@ -94,7 +94,7 @@ namespace MiviZo.Model
                 ReportModel.ReportType = value;
             }
         }
-        public bool devicesTreeViewModelUpdaetDisavled;
+        public bool devicesTreeViewModelUpdateDisabled;
 
         public int ReportTypeSelector
         {
@@ -342,7 +342,7 @@ namespace MiviZo.Model
             };
         }
 
-        public void AddreportSourceFileNames(string filename)
+        public void AddReportSourceFileName(string filename)
         {
             // Paths compare case-insensitively, so "C:\R.xml" and "c:\r.xml" count as one entry.
             var isitInTheList = _reportSourceFileNames.FirstOrDefault(v => v.FileName.Equals(filename, StringComparison.CurrentCultureIgnoreCase));
@@ -371,7 +371,7 @@ namespace MiviZo.Model
         {
             List<string> lst = new List<string>();
             XmlSerializer xmlSerializer = new XmlSerializer(lst.GetType());
-            // The placeholder must stay first: AddreportSourceFileNames inserts after it and the
+            // The placeholder must stay first: AddReportSourceFileName inserts after it and the
             // finalizer drops it before saving.
             _reportSourceFileNames.Add(new ReportFileName()
             {
@@ -893,7 +893,7 @@ namespace MiviZo.Model
                 fs.Close();
                 // Updates the shared instance's recent list; a path already listed moves to the
                 // top.
-                devicesTreeViewModel.AddreportSourceFileNames(fileName);
+                devicesTreeViewModel.AddReportSourceFileName(fileName);
             }
         }
 
