@@ -140,7 +140,7 @@ namespace MiviZo
                     if (rNo % 10 == 0)
                     {
                         int progressRowNo = rNo;
-                        dispatcher.BeginInvoke(new Action(() => { Model.DevicesTreeViewModel.devicesTreeViewModel.ReportProgress = 50.0 * progressRowNo / (double)rCount; }));
+                        dispatcher.BeginInvoke(new Action(() => { Model.DevicesTreeViewModel.devicesTreeViewModel.ReportProgress = 50.0 * progressRowNo / rCount; }));
                     }
                 }
 
@@ -150,18 +150,16 @@ namespace MiviZo
             // Only the top padding is cleared; the other sides keep their current values.
             doc.PagePadding = new System.Windows.Thickness(doc.PagePadding.Left, 0, doc.PagePadding.Right, doc.PagePadding.Bottom);
 
-            FlowDocument docNew = doc;
-
             {
                 doc.PageHeight = printableAreaHeight;
                 doc.PageWidth = printableAreaWidth;
 
                 doc.ColumnWidth = printableAreaHeight;
-                ((IDocumentPaginatorSource)docNew).DocumentPaginator.PageSize = new System.Windows.Size(printableAreaWidth, printableAreaHeight);
+                ((IDocumentPaginatorSource)doc).DocumentPaginator.PageSize = new System.Windows.Size(printableAreaWidth, printableAreaHeight);
             }
 
             // The margins are 80 on the left and 40 on the top, right and bottom.
-            SGFlowDocPaginator pageCreator = new SGFlowDocPaginator(((IDocumentPaginatorSource)docNew).DocumentPaginator, new System.Windows.Size(printableAreaWidth, printableAreaHeight), Model.DevicesTreeViewModel.devicesTreeViewModel.ReportModel, doc, new Thickness(80, 40, 40, 40), printTicket, dispatcher, imgres);
+            SGFlowDocPaginator pageCreator = new SGFlowDocPaginator(((IDocumentPaginatorSource)doc).DocumentPaginator, new System.Windows.Size(printableAreaWidth, printableAreaHeight), Model.DevicesTreeViewModel.devicesTreeViewModel.ReportModel, doc, new Thickness(80, 40, 40, 40), printTicket, dispatcher, imgres);
             tempFilename = System.IO.Path.GetTempFileName();
 
             // GetTempFileName already creates an empty file, so it is removed first and the XPS

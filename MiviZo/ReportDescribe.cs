@@ -153,7 +153,7 @@ namespace MiviZo
 								var _r = describes.FirstOrDefault(d => d.CheckName(((inline as InlineUIContainer).Child as TextBox).Text));
 								// With isName the field becomes its RTF marker run, otherwise it
 								// becomes whatever InlineValue produces.
-								var newinline = (_r == null) ? null : (isName ? _r.InlineRTFText.Invoke() : (_r.InlineValue ?? null ) ?.Invoke());
+								var newinline = (_r == null) ? null : (isName ? _r.InlineRTFText.Invoke() : _r.InlineValue?.Invoke());
 								// A value that is itself a box, as the default one, would match again on
 								// the next pass, so the field is left as it is.
 								if (newinline != null && !(newinline is InlineUIContainer))
@@ -237,7 +237,7 @@ namespace MiviZo
 								// "[###***Start***###]"; a run with extra text around the marker
 								// does not match.
 								var _r = describes.FirstOrDefault(d => d.CheckRTFName((inline as Run).Text));
-								var newinline = (_r == null) ? null : (isName ? _r.InlineText.Invoke() : (_r.InlineValue ?? null)?.Invoke());
+								var newinline = (_r == null) ? null : (isName ? _r.InlineText.Invoke() : _r.InlineValue?.Invoke());
 								if (newinline != null)
 								{
 									var next = inline.NextInline;

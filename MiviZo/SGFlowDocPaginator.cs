@@ -349,7 +349,6 @@ namespace MiviZo
             // Landscape first page: header, chart and footer only; no body content is placed.
             if (pageNumber == 0 && _report.showChat)
             {
-                ContainerVisual container = new ContainerVisual();
                 double headerTop = thickness.Top + pagePaddingTop, headerLeft = thickness.Left;
                 double chartTop = headerTop + headerSize.Height + titleSize.Height + 10.0;
                 // The landscape page height is the portrait width. With width 720, top margin 48

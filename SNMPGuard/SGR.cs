@@ -61,9 +61,8 @@ namespace SNMPGuard
                     for (int i = 0; i < recordCount; i++)
                     {
                         long time = adapter.dllgetReaderDateTime(i);
-                        SGAdapter.ConvertToUnixTimestamp(new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds((double)time));
-                        labels.Add(new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds((double)time).ToShortDateString() + " " +
-                            new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds((double)time).ToShortTimeString());
+                        labels.Add(new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(time).ToShortDateString() + " " +
+                            new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(time).ToShortTimeString());
                     }
                 }
                 for (int b = 0; b < 10 && measureNdx + b < measureIDs.Length; b++)
@@ -113,7 +112,7 @@ namespace SNMPGuard
                 for (int i = 0; i < recordCount; i++)
                 {
                     long time = adapter.dllgetReaderDateTime(i);
-                    DateTime x = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds((double)time);
+                    DateTime x = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(time);
                     var y = new double[10];
                     for (int b = 0; b < 10 && measureNdx + b < measureIDs.Length; b++)
                     {

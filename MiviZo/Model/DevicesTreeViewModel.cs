@@ -226,11 +226,11 @@ namespace MiviZo.Model
                     // This only truncates to the first of the month; the quarter's first month is
                     // set by the QuadValue setter.
                     ReportModel.StartTime = new DateTime(ReportModel.StartTime.Year, ReportModel.StartTime.Month, 1);
-                    ReportModel.StopTime = ReportModel.StartTime.AddMonths(3); ;
+                    ReportModel.StopTime = ReportModel.StartTime.AddMonths(3);
                     break;
                 case EReportTypes.year:
                     ReportModel.StartTime = new DateTime(ReportModel.StartTime.Year, 1, 1);
-                    ReportModel.StopTime = ReportModel.StartTime.AddYears(1); ;
+                    ReportModel.StopTime = ReportModel.StartTime.AddYears(1);
                     break;
             }
         }
@@ -369,8 +369,7 @@ namespace MiviZo.Model
         #region Constructor and Destructor
         public DevicesTreeViewModel()
         {
-            List<string> lst = new List<string>();
-            XmlSerializer xmlSerializer = new XmlSerializer(lst.GetType());
+            XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<string>));
             // The placeholder must stay first: AddReportSourceFileName inserts after it and the
             // finalizer drops it before saving.
             _reportSourceFileNames.Add(new ReportFileName()

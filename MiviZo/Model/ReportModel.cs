@@ -171,7 +171,6 @@ namespace MiviZo.Model
 
         public static Byte[] GetRichTextBoxContent(FlowDocument doc)
         {
-            TextRange range = new TextRange(doc.ContentStart, doc.ContentEnd);
             using (MemoryStream ms = new MemoryStream())
             {
                 XamlWriter.Save(doc, ms);
@@ -183,7 +182,6 @@ namespace MiviZo.Model
         {
             if (data != null)
             {
-                TextRange range = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
                 try
                 {
                     using (MemoryStream ms = new MemoryStream(data))
